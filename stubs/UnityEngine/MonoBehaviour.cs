@@ -113,10 +113,7 @@ namespace UnityEngine
             List<Stack<IEnumerator>> running = routines;
             routines = new List<Stack<IEnumerator>>();
             foreach (Stack<IEnumerator> stack in running)
-            {
-                if (Step(stack)) routines.Add(stack);
-                else waits.Remove(stack);
-            }
+            { if (Step(stack)) routines.Add(stack); }
         }
 
         static void Call(MonoBehaviour component, string message)
