@@ -45,8 +45,14 @@ namespace UnityEngine
 
         static readonly List<MonoBehaviour> components = new List<MonoBehaviour>();
         static readonly List<MonoBehaviour> notStarted = new List<MonoBehaviour>();
-        static List<Stack<IEnumerator>> routines = new List<Stack<IEnumerator>>();
-        static readonly Dictionary<Stack<IEnumerator>, Func<bool>> waits = new Dictionary<Stack<IEnumerator>, Func<bool>>();
+        static List<Routine> routines = new List<Routine>();
+
+        /// <summary>A coroutine: its nested IEnumerators, innermost on top, and what it waits for.</summary>
+        class Routine
+        {
+            public readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+            public Func<bool> ready;
+        }
 
         internal static void Add(MonoBehaviour component)
         {
@@ -63,19 +69,17 @@ namespace UnityEngine
 
         internal static void Start(IEnumerator routine)
         {
-            Stack<IEnumerator> stack = new Stack<IEnumerator>();
-            stack.Push(routine);
-            if (Step(stack)) routines.Add(stack);
+            Routine started = new Routine();
+            started.stack.Push(routine);
+            if (Step(started)) routines.Add(started);
         }
 
         /// <summary>Runs the routine up to its next wait; false once it has ended.</summary>
-        static bool Step(Stack<IEnumerator> stack)
+        static bool Step(Routine routine)
         {
-            if (waits.TryGetValue(stack, out Func<bool> ready))
-            {
-                if (!ready()) return true;
-                waits.Remove(stack);
-            }
+            if (routine.ready != null && !routine.ready()) return true;
+            routine.ready = null;
+            Stack<IEnumerator> stack = routine.stack;
             while (stack.Count > 0)
             {
                 bool moved;
@@ -91,10 +95,10 @@ namespace UnityEngine
                 if (current is WaitForSeconds wait)
                 {
                     float until = Time.time + wait.seconds;
-                    waits[stack] = () => Time.time >= until;
+                    routine.ready = () => Time.time >= until;
                 }
                 else if (current is AsyncOperation operation)
-                { waits[stack] = () => operation.isDone; }
+                { routine.ready = () => operation.isDone; }
                 return true;
             }
             return false;
@@ -110,10 +114,10 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour component in components.ToArray())
             { Call(component, "Update"); }
-            List<Stack<IEnumerator>> running = routines;
-            routines = new List<Stack<IEnumerator>>();
-            foreach (Stack<IEnumerator> stack in running)
-            { if (Step(stack)) routines.Add(stack); }
+            List<Routine> running = routines;
+            routines = new List<Routine>();
+            foreach (Routine routine in running)
+            { if (Step(routine)) routines.Add(routine); }
         }
 
         static void Call(MonoBehaviour component, string message)
@@ -142,7 +146,6 @@ namespace UnityEngine
             components.Clear();
             notStarted.Clear();
             routines.Clear();
-            waits.Clear();
         }
     }
 }
