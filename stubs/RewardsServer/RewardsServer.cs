@@ -35,7 +35,7 @@ public static class RewardsServer
         WebApplication app = builder.Build();
         app.MapGet("/rewards/screenNameFromGPN/{name}", (string name) =>
         {
-            string[] player = players.FirstOrDefault(p => p[0] == name);
+            string[] player = Player(name);
             JsonObject answer = player == null ? new JsonObject { ["result"] = "not found" }
                 : new JsonObject { ["result"] = "success", ["screenName"] = player[1], ["gender"] = player[2] };
             return Answer("screenNameFromGPN/" + name, name, answer);
@@ -50,7 +50,7 @@ public static class RewardsServer
             byte[] plain = des.CreateDecryptor().TransformFinalBlock(body, 0, body.Length);
             JsonObject request = JsonNode.Parse(plain).AsObject();
             string player = (string)request["deviceID"];
-            if (!players.Any(p => p[0] == player))
+            if (Player(player) == null)
             { return Answer(route, request.ToJsonString(), new JsonObject { ["result"] = "user not found" }); }
             JsonObject answer = new JsonObject { ["result"] = "success" };
             switch (route)
@@ -91,6 +91,8 @@ public static class RewardsServer
         });
         return app;
     }
+
+    static string[] Player(string googlePlayName) { return players.FirstOrDefault(p => p[0] == googlePlayName); }
 
     static IResult Answer(string route, string got, JsonObject answer)
     {
