@@ -247,62 +247,69 @@ public class SurrealDORRANOLogin : MonoBehaviour {
         }
 
         InChatPosting = true;
-        if (!DORRANOPlayer)
+        try
         {
-            Debug.LogWarning("non DORRANO player for message " + sMessage + " at " + DateTime.Now);
-        }
-        if (DORRANOPlayer)
-        {
-            Debug.LogWarning("DORRANO player for message " + sMessage + " at " + DateTime.Now);
-            SurrealDORRANOLogin.DORRANOUserChatInfo ourDORRANOUserInfo = new DORRANOUserChatInfo();
-            ourDORRANOUserInfo.deviceID = Social.Active.localUser.userName;
-            ourDORRANOUserInfo.gmt = System.DateTime.UtcNow.ToString();
-            ourDORRANOUserInfo.chatRoom = "crossHearten";
-            ourDORRANOUserInfo.message = sMessage;
+            if (!DORRANOPlayer)
+            {
+                Debug.LogWarning("non DORRANO player for message " + sMessage + " at " + DateTime.Now);
+            }
+            if (DORRANOPlayer)
+            {
+                Debug.LogWarning("DORRANO player for message " + sMessage + " at " + DateTime.Now);
+                SurrealDORRANOLogin.DORRANOUserChatInfo ourDORRANOUserInfo = new DORRANOUserChatInfo();
+                ourDORRANOUserInfo.deviceID = Social.Active.localUser.userName;
+                ourDORRANOUserInfo.gmt = System.DateTime.UtcNow.ToString();
+                ourDORRANOUserInfo.chatRoom = "crossHearten";
+                ourDORRANOUserInfo.message = sMessage;
            
-            string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
-            byte[] bbb = null;
-            string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
+                string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
+                byte[] bbb = null;
+                string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
 
-            string sURL = "http://api.rewards.example/rewards/sendChat";
-            Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
-            Debug.LogWarning("sin was " + sIn + " and sout was " + sOut + " at " + DateTime.Now);
-            UnityWebRequest www = UnityWebRequest.Post(sURL, sOut);
-            yield return www.Send();
-
-            if (www.isError)
-            {
-                Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
-            }
-            else
-            {
-
-                while (!www.isDone)
+                string sURL = "http://api.rewards.example/rewards/sendChat";
+                Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
+                Debug.LogWarning("sin was " + sIn + " and sout was " + sOut + " at " + DateTime.Now);
+                using (UnityWebRequest www = UnityWebRequest.Post(sURL, sOut))
                 {
-                    yield return 0;
-                }
-            }
+                    yield return www.Send();
 
-            if (!www.isError)
-            {
-                Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
+                    if (www.isError)
+                    {
+                        Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
+                    }
+                    else
+                    {
 
-                Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
+                        while (!www.isDone)
+                        {
+                            yield return 0;
+                        }
+                    }
 
-                DORRANOResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOResponse>(www.downloadHandler.text);
-                if (responseInfo.result.ToLower() != "success")
-                {
-                    Debug.LogWarning("cant update chat for " + ourDORRANOUserInfo.deviceID + " at " + DateTime.Now);
-                }
+                    if (!www.isError)
+                    {
+                        Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
 
-                else
-                {
-                    Debug.LogWarning("Updated chat for " + ourDORRANOUserInfo.deviceID + " at " + DateTime.Now);
+                        Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
+
+                        DORRANOResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOResponse>(www.downloadHandler.text);
+                        if (responseInfo.result.ToLower() != "success")
+                        {
+                            Debug.LogWarning("cant update chat for " + ourDORRANOUserInfo.deviceID + " at " + DateTime.Now);
+                        }
+
+                        else
+                        {
+                            Debug.LogWarning("Updated chat for " + ourDORRANOUserInfo.deviceID + " at " + DateTime.Now);
+                        }
+                    }
                 }
             }
         }
-
-        InChatPosting = false;
+        finally
+        {
+            InChatPosting = false;
+        }
     }
 
     public static IEnumerator DetermineDORRANOStatus()
@@ -315,40 +322,42 @@ public class SurrealDORRANOLogin : MonoBehaviour {
 
             string sURL = "http://api.rewards.example/rewards/screenNameFromGPN/" + sTestAvi;
             Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
-            UnityWebRequest www = UnityWebRequest.Get(sURL);
-            yield return www.Send();
+            using (UnityWebRequest www = UnityWebRequest.Get(sURL))
+            {
+                yield return www.Send();
 
 
-            if (www.isError)
-            {
-                Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
-            }
-            else
-            {
-                while (!www.isDone)
+                if (www.isError)
                 {
-                    yield return 0;
+                    Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
                 }
-            }
-            if (!www.isError)
-            {
-                Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
-                Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
-                if (www.responseCode != 404)
+                else
                 {
-                    DORRANOFromGooglePlayUserInfo ourDORRANOUserInfo = UnityEngine.JsonUtility.FromJson<DORRANOFromGooglePlayUserInfo>(www.downloadHandler.text);
-                    if (ourDORRANOUserInfo.result.Contains("found"))
+                    while (!www.isDone)
                     {
-
-                        Debug.LogWarning("Couldn't find " + Social.Active.localUser.userName + " on Tornetra at " + DateTime.Now);
-                        DORRANOPlayer = false;
+                        yield return 0;
                     }
-                    else
+                }
+                if (!www.isError)
+                {
+                    Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
+                    Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
+                    if (www.responseCode != 404)
                     {
-                        Debug.LogWarning("Found " + ourDORRANOUserInfo.screenName + " from " + Social.Active.localUser.userName + " at " + DateTime.Now);
-                        yield return UserProfileGet("CrossMy");
-                        Debug.LogWarning("possession round " + PossessionRound + " at " + DateTime.Now);
-                        gender = ourDORRANOUserInfo.gender;
+                        DORRANOFromGooglePlayUserInfo ourDORRANOUserInfo = UnityEngine.JsonUtility.FromJson<DORRANOFromGooglePlayUserInfo>(www.downloadHandler.text);
+                        if (ourDORRANOUserInfo.result.Contains("found"))
+                        {
+
+                            Debug.LogWarning("Couldn't find " + Social.Active.localUser.userName + " on Tornetra at " + DateTime.Now);
+                            DORRANOPlayer = false;
+                        }
+                        else
+                        {
+                            Debug.LogWarning("Found " + ourDORRANOUserInfo.screenName + " from " + Social.Active.localUser.userName + " at " + DateTime.Now);
+                            yield return UserProfileGet("CrossMy");
+                            Debug.LogWarning("possession round " + PossessionRound + " at " + DateTime.Now);
+                            gender = ourDORRANOUserInfo.gender;
+                        }
                     }
                 }
             }
@@ -689,8 +698,9 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                     //don't give out these too many times a month
                     if (!PlayerPrefs.HasKey(sPed) && !PlayerPrefs.HasKey(sPedMonthKey))
                     {
-                        caller.StartCoroutine(SurrealDORRANOLogin.AwardRandomPossession("crossheartsub", sPed, 1.0f, caller));
-                        PlayerPrefs.SetString(sPedMonthKey, sPedMonthKey);
+                        yield return SurrealDORRANOLogin.AwardRandomPossession("crossheartsub", sPed, 1.0f, caller);
+                        if (PlayerPrefs.HasKey(sPed))
+                        { PlayerPrefs.SetString(sPedMonthKey, sPedMonthKey); }
                     }
 
                 }
@@ -717,49 +727,51 @@ public class SurrealDORRANOLogin : MonoBehaviour {
             string sURL = "http://api.rewards.example/rewards/awardPet";
             Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
             Debug.LogWarning("sin was " + sIn + " and sout was " + sOut + " at " + DateTime.Now);
-            UnityWebRequest www = UnityWebRequest.Post(sURL, sOut);
-            yield return www.Send();
+            using (UnityWebRequest www = UnityWebRequest.Post(sURL, sOut))
+            {
+                yield return www.Send();
 
 
-            if (www.isError)
-            {
-                Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
-            }
-            else
-            {
-                while (!www.isDone)
+                if (www.isError)
                 {
-                    yield return 0;
+                    Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
                 }
-            }
-
-            if (!www.isError)
-            {
-                Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
-                Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
-                DORRANOResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOResponse>(www.downloadHandler.text);
-
-                switch (responseInfo.result.ToLower())
+                else
                 {
-                    case "unknown":
-                    case "user not found":
-                    case "reached limit":
-                    case "pet code not found":
-                        {
-                            Debug.LogWarning("pet award for " + petName + " failed at " + DateTime.Now);
-                            if(petName == "alpaca" && !PlayerPrefs.HasKey(petName))
+                    while (!www.isDone)
+                    {
+                        yield return 0;
+                    }
+                }
+
+                if (!www.isError)
+                {
+                    Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
+                    Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
+                    DORRANOResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOResponse>(www.downloadHandler.text);
+
+                    switch (responseInfo.result.ToLower())
+                    {
+                        case "unknown":
+                        case "user not found":
+                        case "reached limit":
+                        case "pet code not found":
                             {
-                                if (responseInfo.result.ToLower() == "reached limit")
-                                { PlayerPrefs.SetInt(petName, PetRound); }
+                                Debug.LogWarning("pet award for " + petName + " failed at " + DateTime.Now);
+                                if(petName == "alpaca" && !PlayerPrefs.HasKey(petName))
+                                {
+                                    if (responseInfo.result.ToLower() == "reached limit")
+                                    { PlayerPrefs.SetInt(petName, PetRound); }
+                                }
+                                break;
                             }
-                            break;
-                        }
-                    default:
-                        {
-                            PlayerPrefs.SetInt(petName, PetRound);
-                            Debug.LogWarning("Set pet round to " + PetRound + " for " + petName + " at " + DateTime.Now);
-                            break;
-                        }
+                        default:
+                            {
+                                PlayerPrefs.SetInt(petName, PetRound);
+                                Debug.LogWarning("Set pet round to " + PetRound + " for " + petName + " at " + DateTime.Now);
+                                break;
+                            }
+                    }
                 }
             }
         }
@@ -787,43 +799,45 @@ public class SurrealDORRANOLogin : MonoBehaviour {
             string sURL = "http://api.rewards.example/rewards/awardPossession";
             Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
             Debug.LogWarning("sin was " + sIn + " and sout was " + sOut + " at " + DateTime.Now);
-            UnityWebRequest www = UnityWebRequest.Post(sURL, sOut);
-            yield return www.Send();
-
-            if (www.isError)
+            using (UnityWebRequest www = UnityWebRequest.Post(sURL, sOut))
             {
-                Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
-            }
-            else
-            {
+                yield return www.Send();
 
-                while (!www.isDone)
+                if (www.isError)
                 {
-                    yield return 0;
+                    Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
                 }
-            }
-
-            if (!www.isError)
-            {
-                Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
-                Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
-                DORRANOResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOResponse>(www.downloadHandler.text);
-
-                switch (responseInfo.result.ToLower())
+                else
                 {
-                    case "success":
-                        {
-                           
-                            caller.StartCoroutine(PostChatMessage("earned a trophy and a new gift for finishing a set in prestige level " + PossessionRound));
 
-                            PlayerPrefs.SetInt(possessionCode, PossessionRound);
-                            break;
-                        }
-                    default:
-                        {
-                            Debug.LogWarning("failed to grant possession " + possessionCode + " at " + DateTime.Now);
-                            break;
-                        }
+                    while (!www.isDone)
+                    {
+                        yield return 0;
+                    }
+                }
+
+                if (!www.isError)
+                {
+                    Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
+                    Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
+                    DORRANOResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOResponse>(www.downloadHandler.text);
+
+                    switch (responseInfo.result.ToLower())
+                    {
+                        case "success":
+                            {
+                           
+                                caller.StartCoroutine(PostChatMessage("earned a trophy and a new gift for finishing a set in prestige level " + PossessionRound));
+
+                                PlayerPrefs.SetInt(possessionCode, PossessionRound);
+                                break;
+                            }
+                        default:
+                            {
+                                Debug.LogWarning("failed to grant possession " + possessionCode + " at " + DateTime.Now);
+                                break;
+                            }
+                    }
                 }
             }
         }
@@ -852,44 +866,46 @@ public class SurrealDORRANOLogin : MonoBehaviour {
             string sURL = "http://api.rewards.example/rewards/awardRandomPossession";
             Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
             Debug.LogWarning("sin was " + sIn + " and sout was " + sOut + " at " + DateTime.Now);
-            UnityWebRequest www = UnityWebRequest.Post(sURL, sOut);
-            yield return www.Send();
-
-            if (www.isError)
+            using (UnityWebRequest www = UnityWebRequest.Post(sURL, sOut))
             {
-                Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
-            }
-            else
-            {
+                yield return www.Send();
 
-                while (!www.isDone)
+                if (www.isError)
                 {
-                    yield return 0;
+                    Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
                 }
-            }
-
-            if (!www.isError)
-            {
-                Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
-                Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
-                DORRANORandomPossessionResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANORandomPossessionResponse>(www.downloadHandler.text);
-
-                switch (responseInfo.result.ToLower())
+                else
                 {
-                    case "success":
-                        {
-                            //chat stuff
-                            caller.StartCoroutine(PostChatMessage("earned a " + responseInfo.possessionDescription + " for finishing a set in prestige level " + PossessionRound));
 
-                            PlayerPrefs.SetInt(possessionGroupCode, PossessionRound);
-                            PlayerPrefs.SetString(sKey, "yes");
-                            break;
-                        }
-                    default:
-                        {
-                            Debug.LogWarning("failed to grant possession " + possessionGroupCode + " at " + DateTime.Now);
-                            break;
-                        }
+                    while (!www.isDone)
+                    {
+                        yield return 0;
+                    }
+                }
+
+                if (!www.isError)
+                {
+                    Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
+                    Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
+                    DORRANORandomPossessionResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANORandomPossessionResponse>(www.downloadHandler.text);
+
+                    switch (responseInfo.result.ToLower())
+                    {
+                        case "success":
+                            {
+                                //chat stuff
+                                caller.StartCoroutine(PostChatMessage("earned a " + responseInfo.possessionDescription + " for finishing a set in prestige level " + PossessionRound));
+
+                                PlayerPrefs.SetInt(possessionGroupCode, PossessionRound);
+                                PlayerPrefs.SetString(sKey, "yes");
+                                break;
+                            }
+                        default:
+                            {
+                                Debug.LogWarning("failed to grant possession " + possessionGroupCode + " at " + DateTime.Now);
+                                break;
+                            }
+                    }
                 }
             }
         }
@@ -914,30 +930,32 @@ public class SurrealDORRANOLogin : MonoBehaviour {
             string sURL = "http://api.rewards.example/rewards/userProfileSet";
             Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
             Debug.LogWarning("sin was " + sIn + " and sout was " + sOut + " at " + DateTime.Now);
-            UnityWebRequest www = UnityWebRequest.Post(sURL, sOut);
-            yield return www.Send();
-
-            if (www.isError)
+            using (UnityWebRequest www = UnityWebRequest.Post(sURL, sOut))
             {
-                Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
-            }
-            else
-            {
+                yield return www.Send();
 
-                while (!www.isDone)
+                if (www.isError)
                 {
-                    yield return 0;
+                    Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
                 }
-            }
-
-            if (!www.isError)
-            {
-                Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
-                Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
-                DORRANOUserProfileInfoResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOUserProfileInfoResponse>(www.downloadHandler.text);
-                if (responseInfo.result.ToLower() != "success")
+                else
                 {
-                    Debug.LogWarning("Failed to update key " + key + " for player " + Social.Active.localUser.userName + " at " + DateTime.Now);
+
+                    while (!www.isDone)
+                    {
+                        yield return 0;
+                    }
+                }
+
+                if (!www.isError)
+                {
+                    Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
+                    Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
+                    DORRANOUserProfileInfoResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOUserProfileInfoResponse>(www.downloadHandler.text);
+                    if (responseInfo.result.ToLower() != "success")
+                    {
+                        Debug.LogWarning("Failed to update key " + key + " for player " + Social.Active.localUser.userName + " at " + DateTime.Now);
+                    }
                 }
             }
         }
@@ -962,63 +980,65 @@ public class SurrealDORRANOLogin : MonoBehaviour {
             string sURL = "http://api.rewards.example/rewards/userProfileGet";
             Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
             Debug.LogWarning("sin was " + sIn + " and sout was " + sOut + " at " + DateTime.Now);
-            UnityWebRequest www = UnityWebRequest.Post(sURL, sOut);
-            yield return www.Send();
-
-            if (www.isError)
+            using (UnityWebRequest www = UnityWebRequest.Post(sURL, sOut))
             {
-                Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
-            }
-            else
-            {
+                yield return www.Send();
 
-                while (!www.isDone)
+                if (www.isError)
                 {
-                    yield return 0;
-                }
-            }
-
-            if (!www.isError)
-            {
-                Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
-                Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
-                DORRANOUserProfileInfoResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOUserProfileInfoResponse>(www.downloadHandler.text);
-                if (responseInfo.result.ToLower() != "success")
-                {
-                    Debug.LogWarning("Failed to GET key " + key + " for player " + Social.Active.localUser.userName + " at " + DateTime.Now);
-                }
-                else if(responseInfo.value == "0")
-                {
-                    Debug.LogWarning("got value of ZERO, likely NOT FOUND for key " + key + " for player " + Social.Active.localUser.userName + " at " + DateTime.Now);
-                    switch (key)
-                    {
-                        case "CrossMy":
-                            {
-
-                                //ensure to NOT set the prestige level badly ever ever
-                                SurrealDORRANOLogin.PossessionRound = 0;
-                                SurrealDORRANOLogin.PrestigeLevelConfirmed = true;
-                                break;
-
-                            }
-                        default: { break; }
-                    }
+                    Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
                 }
                 else
                 {
-                    Debug.LogWarning("got value of " + responseInfo.value + " for key " + key + " for player " + Social.Active.localUser.userName + " at " + DateTime.Now);
-                    switch (key)
+
+                    while (!www.isDone)
                     {
-                        case "CrossMy":
-                            {
+                        yield return 0;
+                    }
+                }
 
-                                SurrealDORRANOLogin.PossessionRound = int.Parse(responseInfo.value);
-                                if(SurrealDORRANOLogin.PossessionRound > 0)
-                                { SurrealDORRANOLogin.PrestigeLevelConfirmed = true; }
-                                break;
+                if (!www.isError)
+                {
+                    Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
+                    Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
+                    DORRANOUserProfileInfoResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOUserProfileInfoResponse>(www.downloadHandler.text);
+                    if (responseInfo.result.ToLower() != "success")
+                    {
+                        Debug.LogWarning("Failed to GET key " + key + " for player " + Social.Active.localUser.userName + " at " + DateTime.Now);
+                    }
+                    else if(responseInfo.value == "0")
+                    {
+                        Debug.LogWarning("got value of ZERO, likely NOT FOUND for key " + key + " for player " + Social.Active.localUser.userName + " at " + DateTime.Now);
+                        switch (key)
+                        {
+                            case "CrossMy":
+                                {
 
-                            }
-                        default: { break; }
+                                    //ensure to NOT set the prestige level badly ever ever
+                                    SurrealDORRANOLogin.PossessionRound = 0;
+                                    SurrealDORRANOLogin.PrestigeLevelConfirmed = true;
+                                    break;
+
+                                }
+                            default: { break; }
+                        }
+                    }
+                    else
+                    {
+                        Debug.LogWarning("got value of " + responseInfo.value + " for key " + key + " for player " + Social.Active.localUser.userName + " at " + DateTime.Now);
+                        switch (key)
+                        {
+                            case "CrossMy":
+                                {
+
+                                    SurrealDORRANOLogin.PossessionRound = int.Parse(responseInfo.value);
+                                    if(SurrealDORRANOLogin.PossessionRound > 0)
+                                    { SurrealDORRANOLogin.PrestigeLevelConfirmed = true; }
+                                    break;
+
+                                }
+                            default: { break; }
+                        }
                     }
                 }
             }
@@ -1028,55 +1048,63 @@ public class SurrealDORRANOLogin : MonoBehaviour {
     public static IEnumerator AdvanceRound()
     {
         ResettingLevels = true;
-        yield return 0;
-        if (DORRANOPlayer)
+        try
         {
-
-            DORRANOAdcanceRoundInfo ourDORRANOUserInfo = new DORRANOAdcanceRoundInfo();
-            ourDORRANOUserInfo.deviceID = Social.Active.localUser.userName;
-            ourDORRANOUserInfo.gmt = System.DateTime.UtcNow.ToString();
-
-            string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
-            byte[] bbb = null;
-            string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
-
-            string sURL = "http://api.rewards.example/rewards/mprAdvanceRound";
-            Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
-            Debug.LogWarning("sin was " + sIn + " and sout was " + sOut + " at " + DateTime.Now);
-            UnityWebRequest www = UnityWebRequest.Post(sURL, sOut);
-            yield return www.Send();
-
-            if (www.isError)
+            yield return 0;
+            if (DORRANOPlayer)
             {
-                Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
-            }
-            else
-            {
-                while (!www.isDone)
-                {
-                    yield return 0;
-                }
-            }
 
-            if (!www.isError)
-            {
-                Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
-                Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
-                DORRANOResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOResponse>(www.downloadHandler.text);
+                DORRANOAdcanceRoundInfo ourDORRANOUserInfo = new DORRANOAdcanceRoundInfo();
+                ourDORRANOUserInfo.deviceID = Social.Active.localUser.userName;
+                ourDORRANOUserInfo.gmt = System.DateTime.UtcNow.ToString();
 
-                Debug.LogWarning("response was " + www.downloadHandler.text + " at " + DateTime.Now);
-                if (www.downloadHandler.text.ToLower().Contains( "success" ))
-                {
-                    Debug.LogWarning("resetting the levels on mp round at " + DateTime.Now);
-                }
-                else
-                {
+                string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
+                byte[] bbb = null;
+                string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
 
-                    Debug.LogWarning("couldnt reset levels at " + DateTime.Now);
+                string sURL = "http://api.rewards.example/rewards/mprAdvanceRound";
+                Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
+                Debug.LogWarning("sin was " + sIn + " and sout was " + sOut + " at " + DateTime.Now);
+                using (UnityWebRequest www = UnityWebRequest.Post(sURL, sOut))
+                {
+                    yield return www.Send();
+
+                    if (www.isError)
+                    {
+                        Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
+                    }
+                    else
+                    {
+                        while (!www.isDone)
+                        {
+                            yield return 0;
+                        }
+                    }
+
+                    if (!www.isError)
+                    {
+                        Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
+                        Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
+                        DORRANOResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOResponse>(www.downloadHandler.text);
+
+                        Debug.LogWarning("response was " + www.downloadHandler.text + " at " + DateTime.Now);
+                        if (www.downloadHandler.text.ToLower().Contains( "success" ))
+                        {
+                            Debug.LogWarning("resetting the levels on mp round at " + DateTime.Now);
+                        }
+                        else
+                        {
+
+                            Debug.LogWarning("couldnt reset levels at " + DateTime.Now);
+                        }
+                    }
                 }
             }
         }
-        ResettingLevels = false;
+        finally
+        {
+            ResettingLevels = false;
+        }
     }
 
     void SocialStyleLogon()
@@ -1154,53 +1182,60 @@ public class SurrealDORRANOLogin : MonoBehaviour {
         while(InTrophyPosting)
         { yield return 0; }
         InTrophyPosting = true;
-        if (DORRANOPlayer)
+        try
         {
-            Debug.LogWarning("DORRANO trophies requested for " + sTrophies + " attempt " + ++iTrophyPostingAttempt + " at " + DateTime.Now);
+            if (DORRANOPlayer)
+            {
+                Debug.LogWarning("DORRANO trophies requested for " + sTrophies + " attempt " + ++iTrophyPostingAttempt + " at " + DateTime.Now);
             
                       
                         
-            DORRANOUserTrophiesInfo ourDORRANOUserInfo = new DORRANOUserTrophiesInfo();
-            ourDORRANOUserInfo.deviceID = Social.Active.localUser.userName;
-            ourDORRANOUserInfo.gmt = System.DateTime.UtcNow.ToString();
-            ourDORRANOUserInfo.trophyCodes = sTrophies;
+                DORRANOUserTrophiesInfo ourDORRANOUserInfo = new DORRANOUserTrophiesInfo();
+                ourDORRANOUserInfo.deviceID = Social.Active.localUser.userName;
+                ourDORRANOUserInfo.gmt = System.DateTime.UtcNow.ToString();
+                ourDORRANOUserInfo.trophyCodes = sTrophies;
 
-            string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
-            byte[] bbb = null;
-            string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
+                string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
+                byte[] bbb = null;
+                string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
 
-            string sURL = "http://api.rewards.example/rewards/awardTrophy";
-            Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
-            Debug.LogWarning("sin was " + sIn + " and sout was " + sOut + " at " + DateTime.Now);
-            UnityWebRequest www = UnityWebRequest.Post(sURL, sOut);
-            yield return www.Send();
-
-            if (www.isError)
-            {
-                Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
-            }
-            else
-            {
-
-                while (!www.isDone)
+                string sURL = "http://api.rewards.example/rewards/awardTrophy";
+                Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
+                Debug.LogWarning("sin was " + sIn + " and sout was " + sOut + " at " + DateTime.Now);
+                using (UnityWebRequest www = UnityWebRequest.Post(sURL, sOut))
                 {
-                    yield return 0;
-                }
-            }
+                    yield return www.Send();
 
-            if (!www.isError)
-            {
-                Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
-                Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
-                DORRANOResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOResponse>(www.downloadHandler.text);
+                    if (www.isError)
+                    {
+                        Debug.LogWarning("www error code was " + www.error + " at " + DateTime.Now);
+                    }
+                    else
+                    {
 
-                if (!responseInfo.result.ToLower().Contains("success"))
-                {
+                        while (!www.isDone)
+                        {
+                            yield return 0;
+                        }
+                    }
+
+                    if (!www.isError)
+                    {
+                        Debug.LogWarning("response was " + www.responseCode + " at " + DateTime.Now);
+                        Debug.LogWarning(www.downloadHandler.text + " at " + DateTime.Now);
+                        DORRANOResponse responseInfo = UnityEngine.JsonUtility.FromJson<DORRANOResponse>(www.downloadHandler.text);
+
+                        if (!responseInfo.result.ToLower().Contains("success"))
+                        {
+                        }
+                    }
                 }
             }
         }
-
-        InTrophyPosting = false;
+        finally
+        {
+            InTrophyPosting = false;
+        }
     }
 
 }

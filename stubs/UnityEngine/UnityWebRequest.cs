@@ -2,6 +2,7 @@
 using System;
 using System.Net;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
@@ -11,12 +12,13 @@ namespace UnityEngine.Networking
         public string text { get; internal set; }
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         readonly HttpMethod method;
         readonly string url;
         readonly string form;
         AsyncOperation operation;
+        readonly CancellationTokenSource abort = new CancellationTokenSource();
 
         public bool isError { get; private set; }
         public string error { get; private set; }
@@ -50,9 +52,9 @@ namespace UnityEngine.Networking
                 HttpRequestMessage request = new HttpRequestMessage(method, url);
                 if (form != null)
                 { request.Content = new StringContent(WebUtility.UrlEncode(form), null, "application/x-www-form-urlencoded"); }
-                using HttpResponseMessage response = await client.SendAsync(request);
+                using HttpResponseMessage response = await client.SendAsync(request, abort.Token);
                 responseCode = (long)response.StatusCode;
-                downloadHandler.text = await response.Content.ReadAsStringAsync();
+                downloadHandler.text = await response.Content.ReadAsStringAsync(abort.Token);
             }
             catch (Exception e)
             {
@@ -60,5 +62,8 @@ namespace UnityEngine.Networking
                 isError = true;
             }
         }
+
+        /// <summary>Aborts the transfer if it is still running.</summary>
+        public void Dispose() { abort.Cancel(); }
     }
 }
