@@ -263,8 +263,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                 ourDORRANOUserInfo.message = sMessage;
            
                 string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
-                byte[] bbb = null;
-                string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
+                string sOut = SurrealDORRANOLogin.SendReady(sIn, out _);
 
                 string sURL = "http://api.rewards.example/rewards/sendChat";
                 Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
@@ -428,21 +427,17 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                         if (DORRANOPlayer)
                         {
                             Debug.LogWarning("Adjusted needed trophies for level " + MaxPlayableLevel + " 20 slot at " + System.DateTime.Now);
-                            bool bMakeSure = true;
-                            if (bMakeSure)
+                            caller.StartCoroutine(PostTrophies("cmh-1", 0.0f));
+                            
+                            if(sGiftOn != "rat" && sGiftOn != "swan" && sGiftOn != "guineapig")
                             {
-                                    caller.StartCoroutine(PostTrophies("cmh-1", 0.0f));
-                                
-                                if(sGiftOn != "rat" && sGiftOn != "swan" && sGiftOn != "guineapig")
-                                {
-                                    if(!PlayerPrefs.HasKey(sGiftOn))
-                                    { caller.StartCoroutine(SurrealDORRANOLogin.AwardPossession(sGiftOn, 1.0f, caller)); }
-                                }
-                                else
-                                {
-                                    if (!PlayerPrefs.HasKey(sGiftOn))
-                                    { caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet(sGiftOn, 1.0f, caller)); }
-                                }
+                                if(!PlayerPrefs.HasKey(sGiftOn))
+                                { caller.StartCoroutine(SurrealDORRANOLogin.AwardPossession(sGiftOn, 1.0f, caller)); }
+                            }
+                            else
+                            {
+                                if (!PlayerPrefs.HasKey(sGiftOn))
+                                { caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet(sGiftOn, 1.0f, caller)); }
                             }
                         }
                     }
@@ -470,21 +465,17 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                         if (DORRANOPlayer)
                         {
                             Debug.LogWarning("Adjusted needed trophies for level " + MaxPlayableLevel + " 40 slot at " + System.DateTime.Now);
-                            bool bMakeSure = true;
-                            if (bMakeSure)
-                            {
 
-                                caller.StartCoroutine(SurrealDORRANOLogin.PostTrophies("cmh-2", 1.0f));
-                                if (sGiftOn != "rat" && sGiftOn != "swan" && sGiftOn != "guineapig")
-                                {
-                                    if (!PlayerPrefs.HasKey(sGiftOn))
-                                    { caller.StartCoroutine(SurrealDORRANOLogin.AwardPossession(sGiftOn, 1.0f, caller)); }
-                                }
-                                else
-                                {
-                                    if (!PlayerPrefs.HasKey(sGiftOn))
-                                    { caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet(sGiftOn, 1.0f, caller)); }
-                                }
+                            caller.StartCoroutine(SurrealDORRANOLogin.PostTrophies("cmh-2", 1.0f));
+                            if (sGiftOn != "rat" && sGiftOn != "swan" && sGiftOn != "guineapig")
+                            {
+                                if (!PlayerPrefs.HasKey(sGiftOn))
+                                { caller.StartCoroutine(SurrealDORRANOLogin.AwardPossession(sGiftOn, 1.0f, caller)); }
+                            }
+                            else
+                            {
+                                if (!PlayerPrefs.HasKey(sGiftOn))
+                                { caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet(sGiftOn, 1.0f, caller)); }
                             }
                         }
                     }
@@ -512,21 +503,17 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                         if (DORRANOPlayer)
                         {
                             Debug.LogWarning("Adjusted needed trophies for level " + MaxPlayableLevel + " 61 slot at " + System.DateTime.Now);
-                            bool bMakeSure = true;
-                            if (bMakeSure)
-                            {
 
-                                caller.StartCoroutine(SurrealDORRANOLogin.PostTrophies("cmh-3", 6.0f));
-                                if (sGiftOn != "rat" && sGiftOn != "swan" && sGiftOn != "guineapig")
-                                {
-                                    if (!PlayerPrefs.HasKey(sGiftOn))
-                                    { caller.StartCoroutine(SurrealDORRANOLogin.AwardPossession(sGiftOn, 1.0f, caller)); }
-                                }
-                                else
-                                {
-                                    if (!PlayerPrefs.HasKey(sGiftOn))
-                                    { caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet(sGiftOn, 1.0f, caller)); }
-                                }
+                            caller.StartCoroutine(SurrealDORRANOLogin.PostTrophies("cmh-3", 6.0f));
+                            if (sGiftOn != "rat" && sGiftOn != "swan" && sGiftOn != "guineapig")
+                            {
+                                if (!PlayerPrefs.HasKey(sGiftOn))
+                                { caller.StartCoroutine(SurrealDORRANOLogin.AwardPossession(sGiftOn, 1.0f, caller)); }
+                            }
+                            else
+                            {
+                                if (!PlayerPrefs.HasKey(sGiftOn))
+                                { caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet(sGiftOn, 1.0f, caller)); }
                             }
                         }
                     }
@@ -553,21 +540,17 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                         if (DORRANOPlayer)
                         {
                             Debug.LogWarning("Adjusted needed trophies for level " + MaxPlayableLevel + " 81 slot at " + System.DateTime.Now);
-                            bool bMakeSure = true;
-                            if (bMakeSure)
-                            {
 
-                                caller.StartCoroutine(SurrealDORRANOLogin.PostTrophies("cmh-4", 6.0f));
-                                if (sGiftOn != "rat" && sGiftOn != "swan" && sGiftOn != "guineapig")
-                                {
-                                    if (!PlayerPrefs.HasKey(sGiftOn))
-                                    { caller.StartCoroutine(SurrealDORRANOLogin.AwardPossession(sGiftOn, 1.0f, caller)); }
-                                }
-                                else
-                                {
-                                    if (!PlayerPrefs.HasKey(sGiftOn))
-                                    { caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet(sGiftOn, 1.0f, caller)); }
-                                }
+                            caller.StartCoroutine(SurrealDORRANOLogin.PostTrophies("cmh-4", 6.0f));
+                            if (sGiftOn != "rat" && sGiftOn != "swan" && sGiftOn != "guineapig")
+                            {
+                                if (!PlayerPrefs.HasKey(sGiftOn))
+                                { caller.StartCoroutine(SurrealDORRANOLogin.AwardPossession(sGiftOn, 1.0f, caller)); }
+                            }
+                            else
+                            {
+                                if (!PlayerPrefs.HasKey(sGiftOn))
+                                { caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet(sGiftOn, 1.0f, caller)); }
                             }
                         }
                     }
@@ -595,21 +578,17 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                         if (DORRANOPlayer)
                         {
                             Debug.LogWarning("Adjusted needed trophies for level " + MaxPlayableLevel + " 100 slot at " + System.DateTime.Now);
-                            bool bMakeSure = true;
-                            if (bMakeSure)
-                            {
 
-                                caller.StartCoroutine(SurrealDORRANOLogin.PostTrophies("cmh-5", 10.0f));
-                                if (sGiftOn != "rat" && sGiftOn != "swan" && sGiftOn != "guineapig")
-                                {
-                                    if (!PlayerPrefs.HasKey(sGiftOn))
-                                    { caller.StartCoroutine(SurrealDORRANOLogin.AwardPossession(sGiftOn, 1.0f, caller)); }
-                                }
-                                else
-                                {
-                                    if (!PlayerPrefs.HasKey(sGiftOn))
-                                    { caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet(sGiftOn, 1.0f, caller)); }
-                                }
+                            caller.StartCoroutine(SurrealDORRANOLogin.PostTrophies("cmh-5", 10.0f));
+                            if (sGiftOn != "rat" && sGiftOn != "swan" && sGiftOn != "guineapig")
+                            {
+                                if (!PlayerPrefs.HasKey(sGiftOn))
+                                { caller.StartCoroutine(SurrealDORRANOLogin.AwardPossession(sGiftOn, 1.0f, caller)); }
+                            }
+                            else
+                            {
+                                if (!PlayerPrefs.HasKey(sGiftOn))
+                                { caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet(sGiftOn, 1.0f, caller)); }
                             }
                         }
                     }
@@ -670,7 +649,6 @@ public class SurrealDORRANOLogin : MonoBehaviour {
         if (MaxPlayableLevel >= 100 || bCheckPrestigeForChesstest)
         {
             //prestige gift
-            int iReusableID = -1;
             PrestigeSetter thisSceneSetter = FindObjectOfType<PrestigeSetter>();
             if (thisSceneSetter != null)
             { thisSceneSetter.TurnOnPrestige(); }
@@ -721,8 +699,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
             ourDORRANOUserInfo.pet = petName;
 
             string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
-            byte[] bbb = null;
-            string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
+            string sOut = SurrealDORRANOLogin.SendReady(sIn, out _);
 
             string sURL = "http://api.rewards.example/rewards/awardPet";
             Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
@@ -793,8 +770,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
             ourDORRANOUserInfo.possessionCode = possessionCode;
 
             string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
-            byte[] bbb = null;
-            string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
+            string sOut = SurrealDORRANOLogin.SendReady(sIn, out _);
 
             string sURL = "http://api.rewards.example/rewards/awardPossession";
             Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
@@ -860,8 +836,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
             ourDORRANOUserInfo.possessionGroup = possessionGroupCode;
 
             string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
-            byte[] bbb = null;
-            string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
+            string sOut = SurrealDORRANOLogin.SendReady(sIn, out _);
 
             string sURL = "http://api.rewards.example/rewards/awardRandomPossession";
             Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
@@ -924,8 +899,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
             ourDORRANOUserInfo.value = value;
 
             string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
-            byte[] bbb = null;
-            string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
+            string sOut = SurrealDORRANOLogin.SendReady(sIn, out _);
 
             string sURL = "http://api.rewards.example/rewards/userProfileSet";
             Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
@@ -974,8 +948,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
             ourDORRANOUserInfo.key = key;
 
             string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
-            byte[] bbb = null;
-            string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
+            string sOut = SurrealDORRANOLogin.SendReady(sIn, out _);
 
             string sURL = "http://api.rewards.example/rewards/userProfileGet";
             Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
@@ -1059,8 +1032,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                 ourDORRANOUserInfo.gmt = System.DateTime.UtcNow.ToString();
 
                 string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
-                byte[] bbb = null;
-                string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
+                string sOut = SurrealDORRANOLogin.SendReady(sIn, out _);
 
                 string sURL = "http://api.rewards.example/rewards/mprAdvanceRound";
                 Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
@@ -1196,8 +1168,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                 ourDORRANOUserInfo.trophyCodes = sTrophies;
 
                 string sIn = UnityEngine.JsonUtility.ToJson(ourDORRANOUserInfo);
-                byte[] bbb = null;
-                string sOut = SurrealDORRANOLogin.SendReady(sIn, out bbb);
+                string sOut = SurrealDORRANOLogin.SendReady(sIn, out _);
 
                 string sURL = "http://api.rewards.example/rewards/awardTrophy";
                 Debug.LogWarning("url was " + sURL + " at " + DateTime.Now);
