@@ -220,13 +220,13 @@ public class SurrealDORRANOLogin : MonoBehaviour {
             TripleDESCryptoServiceProvider des = new TripleDESCryptoServiceProvider();
             MD5CryptoServiceProvider hashmd5 = new MD5CryptoServiceProvider();
             // Compute the key hash.
-            string sGuessKey = "ENCRYPTION_KEY_PLACEHOLDER";
-            byte[] keyArray = hashmd5.ComputeHash(UTF8Encoding.UTF8.GetBytes(sGuessKey)); 
+            string sKeyPhrase = "ENCRYPTION_KEY_PLACEHOLDER";
+            byte[] keyArray = hashmd5.ComputeHash(Encoding.UTF8.GetBytes(sKeyPhrase)); 
 
             des.Key = keyArray;
             des.Mode = CipherMode.ECB;  
 
-            byte[] Buffer = ASCIIEncoding.UTF8.GetBytes(source);
+            byte[] Buffer = Encoding.UTF8.GetBytes(source);
             bb = Buffer;
             string encrypted = Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(Buffer, 0, Buffer.Length));
         
