@@ -644,8 +644,8 @@ public class SurrealDORRANOLogin : MonoBehaviour {
 
         //prestige level count check to STOP MULTIPLE HITS
         bool bCheckPrestigeForChesstest = Application.platform == RuntimePlatform.WindowsEditor
-            ? true : (Social.Active.localUser.userName == "chesstest" || Social.Active.localUser.userName == "prestige_tester") ?
-            MaxPlayableLevel >= 1 : false;
+            || ((Social.Active.localUser.userName == "chesstest" || Social.Active.localUser.userName == "prestige_tester")
+            && MaxPlayableLevel >= 1);
         if (MaxPlayableLevel >= 100 || bCheckPrestigeForChesstest)
         {
             //prestige gift
