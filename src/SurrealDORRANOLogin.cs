@@ -663,7 +663,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                 //first go round
                 caller.StartCoroutine(SurrealDORRANOLogin.AwardPossession(gender.StartsWith("m") 
                     ? SurrealDORRANOLogin.SubscriptionMalePuzzle : SurrealDORRANOLogin.SubscriptionFemalePuzzle, 1.0f, caller));
-                caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet("blackswan", 1.0f, caller));
+                caller.StartCoroutine(SurrealDORRANOLogin.AwardDORRANOPet(SurrealDORRANOLogin.SubscriptionGift, 1.0f, caller));
             }
             else if (PossessionRound >= 1)
             {
