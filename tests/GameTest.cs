@@ -65,17 +65,17 @@ public abstract class GameTest
         Assert.True(EngineHost.RunUntil(() => Logged().Contains("chat for " + player) || Logged().Contains("Not sure"), 10f));
     }
 
-    /// <summary>Starts the job as the game's scripts do and runs frames until it has ended.</summary>
-    protected void Run(IEnumerator job)
+    /// <summary>Starts the coroutine as the game's scripts do and runs frames until it has ended.</summary>
+    protected void Run(IEnumerator coroutine)
     {
         bool done = false;
-        login.StartCoroutine(Then(job, () => done = true));
+        login.StartCoroutine(Then(coroutine, () => done = true));
         Assert.True(EngineHost.RunUntil(() => done, 20f));
     }
 
-    static IEnumerator Then(IEnumerator job, Action done)
+    static IEnumerator Then(IEnumerator coroutine, Action done)
     {
-        yield return job;
+        yield return coroutine;
         done();
     }
 

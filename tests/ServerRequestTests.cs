@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-public class ServerJobTests : GameTest
+public class ServerRequestTests : GameTest
 {
     [Fact]
     public void ChatPostReachesTheServer()
